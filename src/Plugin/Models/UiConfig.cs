@@ -1,0 +1,7 @@
+namespace Plugin.App.Models
+{
+    public class UiConfig
+    {
+        public bool DarkMode { get; set; }
+    }
+}
