@@ -50,7 +50,7 @@ namespace Plugin.App.Handlers.PymentProcessors
         {
             try
             {
-                var purchaseService = PluginContext.Container.Resolve<IMethodPurchaseService>();
+                var purchaseService = Plugin.Sdk.Wpf.PluginContext.Container.Resolve<IMethodPurchaseService>();
 
                 var paymentData = purchaseService.GetPayData((int)(sum * 100), order.Number.ToString());
 
@@ -92,7 +92,7 @@ namespace Plugin.App.Handlers.PymentProcessors
         {
             try
             {
-                var purchaseService = PluginContext.Container.Resolve<IMethodPurchaseService>();
+                var purchaseService = Plugin.Sdk.Wpf.PluginContext.Container.Resolve<IMethodPurchaseService>();
 
                 var paymentData = context.GetCustomData<MethodPaymentData>();
 

@@ -76,7 +76,7 @@ namespace Plugin.App.Services
                 };
             }
 
-            if (reverse.ResponseUri == null)
+            if (reverse.Data?.Id == null)
             {
                 return new MethodPaymentData
                 {

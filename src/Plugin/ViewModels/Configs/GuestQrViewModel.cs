@@ -9,19 +9,19 @@ using Plugin.App.Enums;
 using QRCoder;
 using QRCoder.Xaml;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Serilog;
 
 namespace Plugin.App.Wpf.ViewModels.Configs
 {
-    public class GuestQrViewModel : ReactiveObject, IRoutableViewModel
+    public partial class GuestQrViewModel : ReactiveObject, IRoutableViewModel
     {
         private readonly CompositeDisposable _disposables;
         private readonly ILogger _logger;
         private readonly string _qrCodeString;
 
-        [Reactive] public System.Windows.Media.DrawingImage QrCodeSource { get; set; }
-        [Reactive] public GuestQrViewState State { get; set; }
+        [Reactive] public partial System.Windows.Media.DrawingImage QrCodeSource { get; set; }
+        [Reactive] public partial GuestQrViewState State { get; set; }
         public System.Windows.Threading.Dispatcher Dispatcher => (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View.Dispatcher;
         public string UrlPathSegment => nameof(GuestQrViewModel);
         public IScreen HostScreen { get; }

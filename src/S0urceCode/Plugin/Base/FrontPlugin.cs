@@ -9,7 +9,9 @@ using Clients.Method.Clients;
 using Clients.Method.Interfaces;
 using Clients.Method.Models;
 using LazyCache;
+using Plugin.App.Interfaces;
 using Plugin.Sdk.Services;
+using Resto.Front.Api;
 
 /// <summary>
 /// Базовый класс плагина.
@@ -43,6 +45,11 @@ public class FrontPlugin : Sdk.Interfaces.IFrontPlugin
   /// <inheritdoc/>
   public void Run(IContainer container, System.Reactive.Disposables.CompositeDisposable subscription)
   {
+    var operations = container.Resolve<IOperationService>();
+    var viewService = container.Resolve<IViewService>();
+
+    operations.AddButtonToPluginsMenu("Настройки Method", viewService.ShowMethodConfiguratorDialog).DisposeWith(subscription);
+    operations.AddButtonToPluginsMenu("Настройки интерфейса", viewService.ShowUiConfiguratorDialog).DisposeWith(subscription);
   }
 
   /// <inheritdoc/>

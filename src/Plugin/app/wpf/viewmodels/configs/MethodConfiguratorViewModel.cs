@@ -4,6 +4,7 @@ using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.Interfaces;
 using ReactiveUI;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -12,7 +13,7 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Windows;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Clients.Method.Models;
 using Clients.Method.Interfaces;
 using Splat;
@@ -22,7 +23,7 @@ using Plugin.Sdk.Wpf.Services;
 using Autofac;
 
 namespace Plugin.App.Wpf.ViewModels.Configs {
-    public class MethodConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger {
+    public partial class MethodConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger {
         public string UrlPathSegment => "MethodConfiguratorView";
         public IObservable<bool> CanSaveConfigObservable { get; }
         public IScreen HostScreen { get; }
@@ -37,22 +38,22 @@ namespace Plugin.App.Wpf.ViewModels.Configs {
         private MethodConfig _config;
 
         [Reactive]
-        public string Server { get; set; }
+        public partial string Server { get; set; }
 
         [Reactive]
-        public string MtdRef { get; set; }
+        public partial string MtdRef { get; set; }
 
         [Reactive]
-		public string Key { get; set; }
+		public partial string Key { get; set; }
 
 		[Reactive]
-		public int Sector { get; set; }
+		public partial int Sector { get; set; }
 
 		[Reactive]
-        public int LifePeriod { get; set; }
+        public partial int LifePeriod { get; set; }
 
 		[Reactive]
-		public int Currency { get; set; }
+		public partial int Currency { get; set; }
 
 		public Dispatcher Dispatcher => ((AppRouterScreen)HostScreen).View.Dispatcher;
             

@@ -3,6 +3,7 @@ using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.Interfaces;
 using ReactiveUI;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -11,14 +12,14 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Windows;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using Splat;
 using Resto.Front.Api.UI;
 using Plugin.Sdk.Wpf.ViewModels;
 using Plugin.Sdk.Wpf.Services;
 
 namespace Plugin.App.Wpf.ViewModels.Configs {
-    public class UiConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger {
+    public partial class UiConfiguratorViewModel : ReactiveObject, IRoutableViewModel, IEnableLogger {
         public string UrlPathSegment => "UiConfiguratorView";
 
         public IScreen HostScreen { get; }
@@ -33,7 +34,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs {
         private UiConfig _config;
 
         [Reactive]
-        public bool DarkMode { get; set; }
+        public partial bool DarkMode { get; set; }
 
         public Dispatcher Dispatcher => ((AppRouterScreen)HostScreen).View.Dispatcher;
 

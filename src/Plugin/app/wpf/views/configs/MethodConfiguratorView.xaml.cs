@@ -2,6 +2,7 @@ using Plugin.App.Wpf.ViewModels.Configs;
 using Plugin.Sdk.Wpf;
 using Plugin.Sdk.Wpf.Converters;
 using ReactiveUI;
+using Splat;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;

@@ -1,0 +1,10 @@
+namespace Plugin.App.Enums
+{
+    public enum GuestQrViewState
+    {
+        Default,
+        Wait,
+        Paid,
+        Cancel
+    }
+}

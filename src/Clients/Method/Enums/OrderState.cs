@@ -1,0 +1,9 @@
+namespace Clients.Method.Enums
+{
+    public enum OrderState
+    {
+        REGISTERED,
+        CONFIRMED,
+        REVERSED
+    }
+}
