@@ -30,10 +30,8 @@ using Xunit;
 
 namespace Plugin.Tests
 {
-    /// <summary>
-    /// The host's part for a test: the Resto stand-in filled as iiko Front fills it, the Method stand-in on 127.0.0.1,
-    /// and the plugin's container built by EntryPoint's chain; the test's dialogs and guest stand where WPF windows would.
-    /// </summary>
+    /// <summary>The Resto stand-in filled as iiko Front fills it, the Method stand-in on 127.0.0.1, and the plugin's
+    /// container built by EntryPoint's chain (less the WPF application); test dialogs and guest stand where windows would.</summary>
     internal sealed class PluginHost : IDisposable
     {
         public const int Sector = 7;
@@ -128,23 +126,18 @@ namespace Plugin.Tests
         }
     }
 
-    /// <summary>In place of the SDK's WPF dialogs: keeps what would be shown.</summary>
+    /// <summary>In place of the SDK's WPF dialogs (only notifications are reached without WPF) and of the wait dialog:
+    /// the guest opens the pay link, or the cashier cancels; and the host's keyboard typing the given text.</summary>
     internal sealed class TestDialogs : IDialogService
     {
         public List<string> Notifications { get; } = new List<string>();
 
         public void ShowNotification(string title, string message, string button) => Notifications.Add(message);
-
-        public void ShowDialog<TViewModel>(params Parameter[] parameters) where TViewModel : class => throw new NotSupportedException();
-
-        public TViewModel Show<TViewModel>(ProcessAttachingType attachingType, Screen screen, params Parameter[] parameters) where TViewModel : class =>
-            throw new NotSupportedException();
-
-        public void ShowWait(string title, string message, string cancelButton, Func<bool> isDone, Action onCancel, Action onDone) =>
-            throw new NotSupportedException();
+        public void ShowDialog<T>(params Parameter[] parameters) where T : class => throw new NotSupportedException();
+        public T Show<T>(ProcessAttachingType type, Screen screen, params Parameter[] parameters) where T : class => throw new NotSupportedException();
+        public void ShowWait(string title, string message, string button, Func<bool> isDone, Action onCancel, Action onDone) => throw new NotSupportedException();
     }
 
-    /// <summary>In place of the wait dialog and the guest screen: the guest opens the pay link, or the cashier cancels.</summary>
     internal sealed class TestGuest : IViewService
     {
         public bool Pays { get; set; } = true;
@@ -155,12 +148,11 @@ namespace Plugin.Tests
             {
                 new WebClient().DownloadString(paymentData.PayLink);
                 Assert.True(purchaseService.IsPaid(paymentData.Id));
+                return;
             }
-            else
-            {
-                paymentData.Success = false;
-                paymentData.ErrorMessage = "Оплата была отменена.";
-            }
+
+            paymentData.Success = false;
+            paymentData.ErrorMessage = "Оплата была отменена.";
         }
 
         public void ShowMethodConfiguratorDialog(IViewManager viewManager) => throw new NotSupportedException();
@@ -168,15 +160,11 @@ namespace Plugin.Tests
         public GuestQrViewModel ShowGuestQr(string qrCodeString) => throw new NotSupportedException();
     }
 
-    /// <summary>The host's keyboard: types the given text.</summary>
     internal sealed class TestKeyboard : IViewManager
     {
         private readonly string _text;
 
-        public TestKeyboard(string text)
-        {
-            _text = text;
-        }
+        public TestKeyboard(string text) => _text = text;
 
         public string ShowKeyboard(string title, string initialText, bool isPin) => _text;
     }

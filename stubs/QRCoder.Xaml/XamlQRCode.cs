@@ -1,6 +1,5 @@
 // Stand-in for QRCoder.Xaml's XamlQRCode (the QRCoder.Xaml package is not served by the NuGet registry
 // reachable here): renders a QRCodeData's module matrix as a WPF DrawingImage.
-using System;
 using System.Windows;
 using System.Windows.Media;
 
@@ -16,7 +15,7 @@ namespace QRCoder.Xaml
 
         public XamlQRCode(QRCodeData data)
         {
-            this.data = data ?? throw new ArgumentNullException(nameof(data));
+            this.data = data;
         }
 
         public DrawingImage GetGraphic(int pixelsPerModule, string darkColorHtmlHex, string lightColorHtmlHex, bool drawQuietZones)

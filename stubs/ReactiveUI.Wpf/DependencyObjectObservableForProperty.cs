@@ -27,11 +27,6 @@ namespace ReactiveUI.Wpf
         public IObservable<IObservedChange<object, object>> GetNotificationForProperty(
             object sender, Expression expression, string propertyName, bool beforeChanged = false, bool suppressWarnings = false)
         {
-            if (sender == null)
-            {
-                throw new ArgumentNullException(nameof(sender));
-            }
-
             var type = sender.GetType();
             var property = FindDependencyProperty(type, propertyName);
             var descriptor = property == null ? null : DependencyPropertyDescriptor.FromProperty(property, type);

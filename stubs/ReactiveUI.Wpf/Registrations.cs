@@ -10,11 +10,6 @@ namespace ReactiveUI.Wpf
     {
         public void Register(Action<Func<object>, Type> registerFunction)
         {
-            if (registerFunction == null)
-            {
-                throw new ArgumentNullException(nameof(registerFunction));
-            }
-
             registerFunction(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
             registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
         }
