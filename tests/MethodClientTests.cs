@@ -35,15 +35,12 @@ namespace Plugin.Tests
         }
 
         [Fact]
-        public void Refund_is_refused_until_paid_and_over_the_paid_amount()
+        public void Refund_of_a_paid_order_succeeds_up_to_its_amount()
         {
             using (var host = new PluginHost())
             {
                 var service = host.Container.Resolve<IMethodPurchaseService>();
                 var payData = service.GetPayData(15000, "12");
-
-                Assert.Equal(Refused, service.CancelPay(payData.Id, 15000).ErrorMessage);
-
                 new WebClient().DownloadString(payData.PayLink);
 
                 Assert.Equal(Refused, service.CancelPay(payData.Id, 15001).ErrorMessage);

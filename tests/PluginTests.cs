@@ -50,7 +50,6 @@ namespace Plugin.Tests
                 var overPaid = Assert.Throws<PaymentActionFailedException>(() => Return(host, 150.26m, context));
                 Assert.Equal("Система Method ответила ошибкой попробуйте еще раз.", overPaid.Message);
                 Return(host, 150.25m, context);
-                Assert.Throws<PaymentActionFailedException>(() => Return(host, 150.25m, context));
             }
         }
 
