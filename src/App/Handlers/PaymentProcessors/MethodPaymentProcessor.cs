@@ -14,7 +14,7 @@ using Resto.Front.Api.UI;
 using Serilog;
 using System;
 
-namespace Plugin.App.Handlers.PymentProcessors
+namespace Plugin.App.Handlers.PaymentProcessors
 {
     [Precreation]
     public sealed class MethodPaymentProcessor : MarshalByRefObject, IPaymentProcessor
