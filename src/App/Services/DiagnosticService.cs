@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Clients.Method.Interfaces;
 using Clients.Method.Models;
+using Plugin.App.Handlers.PaymentProcessors;
 using Plugin.App.Interfaces;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Enums;
@@ -79,7 +80,7 @@ namespace Plugin.App.Services
         {
             var name = "Настройка типов оплаты";
 
-            if (_operationService.GetPaymentTypes().Any(item => _operationService.GetPaymentSystemKey(item) == "method_payment"))
+            if (_operationService.GetPaymentTypes().Any(item => _operationService.GetPaymentSystemKey(item) == MethodPaymentProcessor.MethodPaymentSystemKey))
             {
                 return new DiagnosticItem { Status = DiagnosticsStatus.Ok, Name = name };
             }
