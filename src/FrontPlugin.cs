@@ -43,7 +43,7 @@ public class FrontPlugin : Sdk.Interfaces.IFrontPlugin
   }
 
   /// <inheritdoc/>
-  public void Run(IContainer container, System.Reactive.Disposables.CompositeDisposable subscription)
+  public void Run(IContainer container, CompositeDisposable subscription)
   {
     var operations = container.Resolve<IOperationService>();
     var viewService = container.Resolve<IViewService>();

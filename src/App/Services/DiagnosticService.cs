@@ -87,7 +87,7 @@ namespace Plugin.App.Services
 
             return new DiagnosticItem()
             {
-                Information = $"Тип оплаты не создан.",
+                Information = "Тип оплаты не создан.",
                 Status = DiagnosticsStatus.Error,
                 Name = name
             };
@@ -124,7 +124,7 @@ namespace Plugin.App.Services
             {
                 return new DiagnosticItem()
                 {
-                    Information = $"Не найден пользователь для плагина.",
+                    Information = "Не найден пользователь для плагина.",
                     Status = DiagnosticsStatus.Error,
                     Name = name
                 };

@@ -22,7 +22,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Неудалось получить доступ к сервису.\nПроверьте доступ к сети интернет."
+                    ErrorMessage = "Неудалось получить доступ к сервису.\nПроверьте доступ к сети интернет."
                 };
             }
 
@@ -31,7 +31,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Система Method ответила ошибкой попробуйте еще раз."
+                    ErrorMessage = "Система Method ответила ошибкой попробуйте еще раз."
                 };
             }
 
@@ -40,7 +40,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Система Method ответила ошибкой попробуйте еще раз."
+                    ErrorMessage = "Система Method ответила ошибкой попробуйте еще раз."
                 };
             }
 
@@ -63,7 +63,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Неудалось получить доступ к сервису.\nПроверьте доступ к сети интернет."
+                    ErrorMessage = "Неудалось получить доступ к сервису.\nПроверьте доступ к сети интернет."
                 };
             }
 
@@ -72,7 +72,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Система Method ответила ошибкой попробуйте еще раз."
+                    ErrorMessage = "Система Method ответила ошибкой попробуйте еще раз."
                 };
             }
 
@@ -81,7 +81,7 @@ namespace Plugin.App.Services
                 return new MethodPaymentData
                 {
                     Success = false,
-                    ErrorMessage = $"Система Method ответила ошибкой попробуйте еще раз."
+                    ErrorMessage = "Система Method ответила ошибкой попробуйте еще раз."
                 };
             }
 

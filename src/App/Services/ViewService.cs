@@ -30,7 +30,7 @@ namespace Plugin.App.Services
         {
             if (viewManager.CheckAdminPermission())
             {
-                _dialogService.ShowDialog<App.Wpf.ViewModels.Configs.MethodConfiguratorViewModel>
+                _dialogService.ShowDialog<MethodConfiguratorViewModel>
                 (new NamedParameter(nameof(viewManager), viewManager));
             }
             else
@@ -43,7 +43,7 @@ namespace Plugin.App.Services
 
         public void ShowUiConfiguratorDialog(IViewManager viewManager)
         {
-            _dialogService.ShowDialog<App.Wpf.ViewModels.Configs.UiConfiguratorViewModel>
+            _dialogService.ShowDialog<UiConfiguratorViewModel>
                 (new NamedParameter(nameof(viewManager), viewManager));
         }
 
@@ -67,8 +67,8 @@ namespace Plugin.App.Services
 
             _dialogService.ShowWait(
                 "Ожидание оплаты гостя через Method",
-                $"Если возникли проблемы с оплатой, нажмите на кнопку " +
-                $"\"Отмена и возврат средств\" и предложите гостю другой способ оплаты.",
+                "Если возникли проблемы с оплатой, нажмите на кнопку " +
+                "\"Отмена и возврат средств\" и предложите гостю другой способ оплаты.",
                 "Отмена и возврат средств",
                 () => purchaseService.IsPaid(paymentData.Id),
                 () =>

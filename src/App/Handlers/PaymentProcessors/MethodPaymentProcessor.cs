@@ -122,13 +122,11 @@ namespace Plugin.App.Handlers.PaymentProcessors
         public void CollectData(Guid orderId, Guid paymentTypeId, IUser cashier, IReceiptPrinter printer,
             IViewManager viewManager, IPaymentDataContext context)
         {
-            return;
         }
 
         public void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager,
             IPaymentDataContext context)
         {
-            return;
         }
 
         public bool OnPreliminaryPaymentEditing(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager,
@@ -139,24 +137,20 @@ namespace Plugin.App.Handlers.PaymentProcessors
 
         public void ReturnPaymentWithoutOrder(decimal sum, Guid? orderId, Guid paymentTypeId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager)
         {
-            return;
         }
 
         public void PaySilently(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IPaymentDataContext context)
         {
-            return;
         }
 
         public void EmergencyCancelPaymentSilently(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer,
             IPaymentDataContext context)
         {
-            return;
         }
 
         public void EmergencyCancelPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer,
             IViewManager viewManager, IPaymentDataContext context)
         {
-            return;
         }
     }
 }

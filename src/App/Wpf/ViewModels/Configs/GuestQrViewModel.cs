@@ -42,27 +42,22 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             SetCancelStateCommand = ReactiveCommand.CreateFromObservable(
                 SetCancelState);
 
-            var disposable = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
-            disposable.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex =>
+            _disposables.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-                return;
             }));
 
-            disposable.Add(SetPaidStateCommand.ThrownExceptions.Subscribe(ex =>
+            _disposables.Add(SetPaidStateCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-                return;
             }));
 
-            disposable.Add(SetCancelStateCommand.ThrownExceptions.Subscribe(ex =>
+            _disposables.Add(SetCancelStateCommand.ThrownExceptions.Subscribe(ex =>
             {
                 _logger.Error(ex, ex.Message);
-                return;
             }));
-
-            _disposables = disposable;
         }
 
         public ReactiveCommand<Unit, Unit> GenerateQrCodeCommand { get; }
@@ -107,17 +102,17 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
         private void SetStateAndClose(GuestQrViewState state, TimeSpan sleepBeforeClose)
         {
-            Dispatcher.Invoke((() =>
+            Dispatcher.Invoke(() =>
             {
                 State = state;
-            }));
+            });
 
             Thread.Sleep(sleepBeforeClose);
 
-            Dispatcher.Invoke((() =>
+            Dispatcher.Invoke(() =>
             {
                 (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View.Close();
-            }));
+            });
         }
     }
 }
